@@ -1,0 +1,27 @@
+using Newtonsoft.Json;
+using System;
+
+namespace Evteria.DigitalSignature.Verifier
+{
+    class InternalFileSignatureInfo
+    {
+        internal static InternalFileSignatureInfo FromJSONString(string jsonString)
+        {
+            dynamic json = JsonConvert.DeserializeObject(jsonString);
+            return new InternalFileSignatureInfo()
+            {
+                DateTime = json.date_time.Value,
+                Numerator = json.numerator,
+                PublickKey = json.public_key,
+                SerialNumber = json.serial_numer,
+                Signature = json.signature_file
+            };
+        }
+        internal DateTime DateTime { get; set; }
+        internal int Numerator { get; set; }
+        internal string PublickKey { get; set; }
+        internal string SerialNumber { get; set; }
+        internal string Signature { get; set; }
+    }
+
+}
