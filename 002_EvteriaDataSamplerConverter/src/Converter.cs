@@ -309,7 +309,7 @@ namespace Evteria.DataSampler.Converter
             for (int rt = 1; rt < rowCounter; rt++)
             {
                 uint tempUInt3 = 0;
-                uint.TryParse(sheet.Range[$"{getExcelColumnName(subIntervalStartNameCell)}{rt + 1}"].Value, out tempUInt3);
+                uint.TryParse(sheet.Range[$"{getExcelColumnName(subIntervalStartNameCell + 1)}{rt + 1}"].Value, out tempUInt3);
                 totalSubInterval = totalSubInterval + tempUInt3;
             }
 
