@@ -127,7 +127,8 @@ namespace Evteria.DataSampler.Converter
         private void saveDataSamplerToExcel(DataSamplerFileInfo dataSamplerFileInfo, String outputFilename)
         {
             //Empty Workbook
-            IWorkbook workbook = new ExcelEngine().Excel.Workbooks.Create(1);
+            using ExcelEngine excelEngine = new ExcelEngine();
+            IWorkbook workbook = excelEngine.Excel.Workbooks.Create(1);
             workbook.Version = ExcelVersion.Excel2007;
 
             IWorksheet sheet = workbook.Worksheets[0];
@@ -197,10 +198,10 @@ namespace Evteria.DataSampler.Converter
             int newSampleFlag = 1;
 
             // Records start right after the XML, and each one advances by 13 bytes plus the sum of
-            // the feed sizes.
+            // the feed sizes. A last record that is cut short is not read.
             int byteOffSetCounter = 640 + dataSamplerFileInfo.XmlFileByteSize;
 
-            while (byteOffSetCounter < dataSamplerFileInfo.Data.Length)
+            while (byteOffSetCounter + dtSamle + interSample + newSampleFlag + dataSamplerFileInfo.FeedsMetaData.Sum(feedMetaData => feedMetaData.Item3) <= dataSamplerFileInfo.Data.Length)
             {
                 uint feedValueOffSetCounter = 0;
                 columnCounter = 0;
@@ -289,9 +290,9 @@ namespace Evteria.DataSampler.Converter
 
             // Add totals (For Intervals)
             uint totalInterval = 0;
-            // The total is the last interval counter minus the first, not a sum. An empty cell is
-            // treated as 0.
-            uint tempUInt1 = sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value);
+            // The total is the last interval counter minus the first, not a sum. An empty cell, or
+            // the header row when there are no records, is treated as 0.
+            uint tempUInt1 = rowCounter == 2 || sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value);
             uint tempUInt2 = sheet.Rows[1].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[1].Cells[intervalStartNameCell].Value);
             totalInterval = tempUInt1 - tempUInt2;
 
@@ -377,7 +378,7 @@ namespace Evteria.DataSampler.Converter
             int numCount = 0;
             uint valArr2 = 0;
 
-            while (byteOffSetCounter < dataSamplerFileInfo.Data.Length)
+            while (byteOffSetCounter + dtSamle + interSample + newSampleFlag + dataSamplerFileInfo.FeedsMetaData.Sum(feedMetaData => feedMetaData.Item3) <= dataSamplerFileInfo.Data.Length)
             {
                 numCount++;
                 List<String> row = new List<String>();

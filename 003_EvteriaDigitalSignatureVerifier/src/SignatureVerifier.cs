@@ -37,7 +37,7 @@ namespace Evteria.DigitalSignature.Verifier
                             cbw.Write((int)new FileInfo(inputFile).Length);
                         }
                         var aux = getDataFromBase64(sigInternalInfo.Signature);
-                        var publicKey = PublicKeyFromPemString(sigInternalInfo.PublickKey);
+                        using var publicKey = PublicKeyFromPemString(sigInternalInfo.PublickKey);
                         result = publicKey.VerifyData(
                             ms.ToArray(),
                             "SHA256",

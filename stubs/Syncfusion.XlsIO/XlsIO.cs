@@ -1,7 +1,7 @@
 // Stand-in for Syncfusion XlsIO, which the package registry here does not serve. It holds only the
 // members that Converter.cs calls and hands the workbook to ClosedXML, which writes a real .xlsx.
 // Rows, columns and cells are indexed from 0, starting at row 1 and column A. A value is text:
-// String.Empty for an empty cell, and numeric text is stored as a number.
+// String.Empty for an empty cell, and numeric text is stored as a number ("NaN" stays text).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,9 +16,14 @@ namespace Syncfusion.XlsIO
         Excel2007
     }
 
-    public class ExcelEngine
+    public class ExcelEngine : IDisposable
     {
         public ExcelApplication Excel { get; } = new ExcelApplication();
+
+        public void Dispose()
+        {
+            Excel.Workbooks.Dispose();
+        }
     }
 
     public class ExcelApplication
@@ -28,9 +33,18 @@ namespace Syncfusion.XlsIO
 
     public class WorkbookCollection
     {
+        readonly List<Workbook> _created = new List<Workbook>();
+
         public IWorkbook Create(int sheetCount)
         {
-            return new Workbook(sheetCount);
+            Workbook workbook = new Workbook(sheetCount);
+            _created.Add(workbook);
+            return workbook;
+        }
+
+        internal void Dispose()
+        {
+            _created.ForEach(workbook => workbook.Dispose());
         }
     }
 
@@ -74,7 +88,7 @@ namespace Syncfusion.XlsIO
         {
             get => _range.FirstCell().Value.ToString(CultureInfo.CurrentCulture);
             set => _range.FirstCell().Value = double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double number)
-                ? number : value;
+                && double.IsFinite(number) ? number : value;
         }
 
         public RangeIndexer<int> Cells => new RangeIndexer<int>(i => _range.AsRange().Cell(1, i + 1).AsRange());
@@ -148,6 +162,11 @@ namespace Syncfusion.XlsIO
             {
                 _workbook.SaveAs(file);
             }
+        }
+
+        internal void Dispose()
+        {
+            _workbook.Dispose();
         }
     }
 
