@@ -18,9 +18,9 @@ namespace UniAnalytics_Uninstall
                 if (parameters[0].ToLower() == "/u" && parameters.Length > 1)
                 {
                     String ProductId = parameters[1];
-                    String SystemX86Folder = Environment.GetFolderPath(Environment.SpecialFolder.System);
+                    String SystemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
                     Process cmd = new Process();
-                    cmd.StartInfo.FileName = SystemX86Folder + @"\msiexec.exe";
+                    cmd.StartInfo.FileName = SystemFolder + @"\msiexec.exe";
                     // Embedded double quotes are stripped so the product code stays one quoted
                     // argument for /x and cannot close the quotes early.
                     cmd.StartInfo.Arguments = " /x \"" + ProductId.Replace("\"", "") + "\"";
