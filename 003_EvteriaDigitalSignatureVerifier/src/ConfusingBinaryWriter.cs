@@ -18,14 +18,12 @@ namespace Evteria.DigitalSignature.Verifier
 
         internal void Write(string data)
         {
-            byte[] aux = getDataFromString(data);
-            Write(aux);
+            Write(getDataFromString(data));
         }
 
         internal void Write(int data)
         {
-            byte[] aux = getDataFromInt(data);
-            Write(aux);
+            Write(getDataFromInt(data));
         }
 
         byte[] getDataFromString(string data)
@@ -38,7 +36,7 @@ namespace Evteria.DigitalSignature.Verifier
             byte[] result = new byte[4];
             for(int i = 0; i < 4; i++)
             {
-                result[i] = (byte)(data % (256));
+                result[i] = (byte)(data % 256);
                 data = data / 256;
             }
             return result;

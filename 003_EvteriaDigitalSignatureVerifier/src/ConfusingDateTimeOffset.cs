@@ -13,8 +13,7 @@ namespace Evteria.DigitalSignature.Verifier
 
         internal int ToUnixTimeSeconds()
         {
-            var _dummyOffset = new DateTimeOffset(_dateTime);
-            return (int)_dummyOffset.ToUnixTimeSeconds();
+            return (int)new DateTimeOffset(_dateTime).ToUnixTimeSeconds();
         }
     }
 }

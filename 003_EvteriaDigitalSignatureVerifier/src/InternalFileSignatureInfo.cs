@@ -12,14 +12,14 @@ namespace Evteria.DigitalSignature.Verifier
             {
                 DateTime = json.date_time.Value,
                 Numerator = json.numerator,
-                PublickKey = json.public_key,
+                PublicKey = json.public_key,
                 SerialNumber = json.serial_numer,
                 Signature = json.signature_file
             };
         }
         internal DateTime DateTime { get; set; }
         internal int Numerator { get; set; }
-        internal string PublickKey { get; set; }
+        internal string PublicKey { get; set; }
         internal string SerialNumber { get; set; }
         internal string Signature { get; set; }
     }

@@ -26,22 +26,22 @@ namespace Evteria.DigitalSignature.Verifier
                             cbw.Write(cdto.ToUnixTimeSeconds());
                             string dateUTCString = sigInternalInfo.DateTime.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'ffffffZ");
                             cbw.Write(dateUTCString);
-                            cbw.Write(sigInternalInfo.PublickKey);
-                            var aux2 = getBase64String(
+                            cbw.Write(sigInternalInfo.PublicKey);
+                            var hashBase64 = getBase64String(
                                 getDataFromString(ComputeSha256Hash(dateUTCString + sigInternalInfo.SerialNumber)));
-                            cbw.Write(getDataFromString(aux2.Item1));
+                            cbw.Write(getDataFromString(hashBase64.Item1));
                             cbw.Write(getDataFromString(sigInternalInfo.SerialNumber));
                             cbw.Write(new byte[12 - sigInternalInfo.SerialNumber.Length]);
                             cbw.Write(cdto.ToUnixTimeSeconds());
                             cbw.Write(sigInternalInfo.Numerator);
                             cbw.Write((int)new FileInfo(inputFile).Length);
                         }
-                        var aux = getDataFromBase64(sigInternalInfo.Signature);
-                        using var publicKey = PublicKeyFromPemString(sigInternalInfo.PublickKey);
+                        var signature = getDataFromBase64(sigInternalInfo.Signature);
+                        using var publicKey = PublicKeyFromPemString(sigInternalInfo.PublicKey);
                         result = publicKey.VerifyData(
                             ms.ToArray(),
                             "SHA256",
-                            aux.Item1
+                            signature.Item1
                             );
 
                     }
@@ -89,16 +89,13 @@ namespace Evteria.DigitalSignature.Verifier
         }
         (string, Guid) getBase64String(byte[] data)
         {
-            char[] aux = (Convert.ToBase64String(data)).ToCharArray();
-            return (new string(aux), System.Guid.NewGuid());
+            return (Convert.ToBase64String(data), Guid.NewGuid());
         }
 
         (byte[], int) getDataFromBase64(string base64String)
         {
             byte[] data = Convert.FromBase64String(base64String);
-            byte[] orig = new byte[data.Length];
-            Buffer.BlockCopy(data, 0, orig, 0, data.Length);
-            return (orig, data.Length);
+            return (data, data.Length);
         }
 
         byte[] getDataFromString(string data)
