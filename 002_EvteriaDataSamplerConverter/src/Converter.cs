@@ -58,7 +58,7 @@ namespace Evteria.DataSampler.Converter
 
             // Layout: a 2-byte little-endian XML length at offset 24, then two 256-byte UTF-32
             // strings at 26 and 282 (64 characters each), then the XML at 640.
-            int xmlSizeBytes = 24;
+            int xmlSizeOffset = 24;
             int xmlFileByteSize = 0;
             int byteOffset = 640;
             string dataSamplerName = string.Empty;
@@ -71,41 +71,41 @@ namespace Evteria.DataSampler.Converter
             // starts straight at offset 640.
             if ((bytes != null) && (bytes.Length > 0))
             {
-                byte[] arr = new byte[256];
-                byte[] arr2 = new byte[2];
+                byte[] textData = new byte[256];
+                byte[] xmlSizeData = new byte[2];
 
-                Array.Copy(bytes, xmlSizeBytes, arr2, 0, 2);
+                Array.Copy(bytes, xmlSizeOffset, xmlSizeData, 0, 2);
                 // The stored length can cover bytes past "</Feeds>". That extra part is subtracted
                 // below so that records start right after the closing tag.
-                xmlFileByteSize = BitConverter.ToUInt16(arr2, 0);
+                xmlFileByteSize = BitConverter.ToUInt16(xmlSizeData, 0);
 
-                Array.Copy(bytes, xmlSizeBytes + 2, arr, 0, 256);
+                Array.Copy(bytes, xmlSizeOffset + 2, textData, 0, 256);
                 // Text stops at the first NUL, because unused characters in the fixed field are
                 // zero-filled.
-                description = trimNulls(Encoding.UTF32.GetString(arr));
+                description = trimNulls(Encoding.UTF32.GetString(textData));
 
-                Array.Copy(bytes, xmlSizeBytes + 2 + 256, arr, 0, 256);
-                output = trimNulls(Encoding.UTF32.GetString(arr));
+                Array.Copy(bytes, xmlSizeOffset + 2 + 256, textData, 0, 256);
+                output = trimNulls(Encoding.UTF32.GetString(textData));
 
                 using (MemoryStream ms = new MemoryStream(bytes, byteOffset, xmlFileByteSize))
                 {
-                    using (StreamReader p_objFileStream = new StreamReader(ms))
+                    using (StreamReader reader = new StreamReader(ms))
                     {
                         ms.Seek(0, SeekOrigin.Begin);
-                        string feedMetaData = p_objFileStream.ReadToEnd();
+                        string feedMetaData = reader.ReadToEnd();
                         XmlDocument doc = new XmlDocument();
                         // The document is cut at the first "</Feeds>" and the tag is added back,
                         // so trailing bytes never reach the XML parser. If the tag is missing,
-                        // strLines[1] does not exist and the call throws.
-                        string[] strLines = feedMetaData.Split(new string[] { "</Feeds>" }, StringSplitOptions.None);
-                        doc.LoadXml(new StringBuilder(strLines[0]).Append("</Feeds>").ToString());
+                        // xmlParts[1] does not exist and the call throws.
+                        string[] xmlParts = feedMetaData.Split(new string[] { "</Feeds>" }, StringSplitOptions.None);
+                        doc.LoadXml(new StringBuilder(xmlParts[0]).Append("</Feeds>").ToString());
                         // Subtracting the character count of the tail assumes one byte per
                         // character. For example, a length of 500 with a 12-character tail makes
                         // records begin at 640 + 488 = 1128.
-                        xmlFileByteSize = xmlFileByteSize - strLines[1].Length;
+                        xmlFileByteSize = xmlFileByteSize - xmlParts[1].Length;
                         dataSamplerName = doc.LastChild.Attributes["Name"]?.Value ?? string.Empty;
-                        XmlNodeList lst = doc.LastChild.ChildNodes;
-                        foreach (XmlNode item in lst)
+                        XmlNodeList feedNodes = doc.LastChild.ChildNodes;
+                        foreach (XmlNode item in feedNodes)
                         {
                             // Attribute 0 is the type code and attribute 1 is the name, by
                             // position rather than by attribute name. An unknown type code gets
@@ -292,9 +292,9 @@ namespace Evteria.DataSampler.Converter
             uint totalInterval = 0;
             // The total is the last interval counter minus the first, not a sum. An empty cell, or
             // the header row when there are no records, is treated as 0.
-            uint tempUInt1 = rowCounter == 2 || sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value);
-            uint tempUInt2 = sheet.Rows[1].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[1].Cells[intervalStartNameCell].Value);
-            totalInterval = tempUInt1 - tempUInt2;
+            uint lastInterval = rowCounter == 2 || sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[rowCounter - 2].Cells[intervalStartNameCell].Value);
+            uint firstInterval = sheet.Rows[1].Cells[intervalStartNameCell].Value == String.Empty ? 0 : System.Convert.ToUInt32(sheet.Rows[1].Cells[intervalStartNameCell].Value);
+            totalInterval = lastInterval - firstInterval;
 
             sheet.Range[$"{getExcelColumnName(intervalStartNameCell + 1)}{rowCounter}"].Value = totalInterval.ToString();
 
@@ -309,9 +309,9 @@ namespace Evteria.DataSampler.Converter
             // non-numeric cells count as 0.
             for (int rt = 1; rt < rowCounter; rt++)
             {
-                uint tempUInt3 = 0;
-                uint.TryParse(sheet.Range[$"{getExcelColumnName(subIntervalStartNameCell + 1)}{rt + 1}"].Value, out tempUInt3);
-                totalSubInterval = totalSubInterval + tempUInt3;
+                uint subInterval = 0;
+                uint.TryParse(sheet.Range[$"{getExcelColumnName(subIntervalStartNameCell + 1)}{rt + 1}"].Value, out subInterval);
+                totalSubInterval = totalSubInterval + subInterval;
             }
 
             sheet.Rows[rowCounter - 1].Cells[subIntervalStartNameCell].CellStyle.Font.Bold = true;
@@ -376,7 +376,7 @@ namespace Evteria.DataSampler.Converter
 
             int byteOffSetCounter = byteOffset + dataSamplerFileInfo.XmlFileByteSize;
             int numCount = 0;
-            uint valArr2 = 0;
+            uint previousInterval = 0;
 
             while (byteOffSetCounter + dtSamle + interSample + newSampleFlag + dataSamplerFileInfo.FeedsMetaData.Sum(feedMetaData => feedMetaData.Item3) <= dataSamplerFileInfo.Data.Length)
             {
@@ -417,18 +417,18 @@ namespace Evteria.DataSampler.Converter
 
                 row.Add(isNA ? "0" : BitConverter.ToUInt32(interArr, 0).ToString());
 
-                // The first record gets a sub-interval of 0. valArr2 is updated even for empty
-                // records, so the next difference is taken against that record's raw counter.
+                // The first record gets a sub-interval of 0. previousInterval is updated even for
+                // empty records, so the next difference is taken against that record's raw counter.
                 if (numCount > 1)
                 {
-                    row.Add(isNA ? "0" : (BitConverter.ToUInt32(interArr, 0) - valArr2).ToString());
+                    row.Add(isNA ? "0" : (BitConverter.ToUInt32(interArr, 0) - previousInterval).ToString());
                 }
                 else
                 {
                     row.Add("0");
                 }
 
-                valArr2 = BitConverter.ToUInt32(interArr, 0);
+                previousInterval = BitConverter.ToUInt32(interArr, 0);
                 row.Add(isNA ? "0" : dataSamplerFileInfo.Data[byteOffSetCounter + dtSamle + interSample].ToString());
 
                 foreach (Tuple<String, String, uint> feedMetaData in dataSamplerFileInfo.FeedsMetaData)
