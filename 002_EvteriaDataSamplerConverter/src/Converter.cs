@@ -500,8 +500,7 @@ namespace Evteria.DataSampler.Converter
             {
                 case "i8":
                     {
-                        sbyte val = (sbyte)valueData[0];
-                        return val;
+                        return (sbyte)valueData[0];
                     }
 
                 case "B":
@@ -511,38 +510,32 @@ namespace Evteria.DataSampler.Converter
 
                 case "i":
                     {
-                        var h16 = BitConverter.ToInt16(valueData, 0);
-                        return h16;
+                        return BitConverter.ToInt16(valueData, 0);
                     }
 
                 case "u":
                     {
-                        var u16 = BitConverter.ToUInt16(valueData, 0);
-                        return u16;
+                        return BitConverter.ToUInt16(valueData, 0);
                     }
 
                 case "U":
                     {
-                        var u32 = BitConverter.ToUInt32(valueData, 0);
-                        return u32;
+                        return BitConverter.ToUInt32(valueData, 0);
                     }
 
                 case "I":
                     {
-                        var h32 = BitConverter.ToInt32(valueData, 0);
-                        return h32;
+                        return BitConverter.ToInt32(valueData, 0);
                     }
 
                 case "f":
                     {
-                        var f = BitConverter.ToSingle(valueData, 0);
-                        return f;
+                        return BitConverter.ToSingle(valueData, 0);
                     }
 
                 case "r":
                     {
-                        var f = BitConverter.ToSingle(valueData, 0);
-                        return f;
+                        return BitConverter.ToSingle(valueData, 0);
                     }
 
                 default:
@@ -563,7 +556,7 @@ namespace Evteria.DataSampler.Converter
             {
                 int modulo = (dividend - 1) % 26;
                 columnName = System.Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;
